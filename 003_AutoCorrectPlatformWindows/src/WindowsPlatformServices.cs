@@ -8,5 +8,5 @@ public sealed class WindowsPlatformServices : IPlatformServices
 
     public ITextBridge TextBridge { get; } = new UiaTextBridge();
 
-    public IDictationSession? DictationSession => null;
+    public IDictationSession DictationSession { get; } = new WinHDictationSession(new GlobalHotkey());
 }

@@ -13,6 +13,16 @@ public sealed class ImportedLibraryFile
     public List<ImportedNullifierEntry> Nullifiers { get; set; } = new();
 }
 
+public sealed class ImportedHotstringEntry
+{
+    public string Trigger { get; set; } = "";
+    public string Replacement { get; set; } = "";
+    public string Options { get; set; } = "";
+    public bool Star { get; set; }
+    public bool Question { get; set; }
+    public bool CaseSensitive { get; set; }
+}
+
 public sealed class ImportedNullifierEntry
 {
     public string Trigger { get; set; } = "";

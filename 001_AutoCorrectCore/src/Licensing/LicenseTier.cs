@@ -7,7 +7,10 @@ public enum LicenseTier
     Personal = 2,
     Pro = 3,
     Team = 4,
-    Lifetime = 5
+    Lifetime = 5,
+    Monthly = 6,
+    Yearly = 7,
+    Legacy = 8
 }
 
 public enum LicenseAccess
