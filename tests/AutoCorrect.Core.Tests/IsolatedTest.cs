@@ -20,8 +20,8 @@ public abstract class IsolatedTest : IDisposable
 
     protected IsolatedTest()
     {
-        Directory.CreateDirectory(Temp);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Temp, "local"));
+        var localAppData = Directory.CreateDirectory(Path.Combine(Temp, "local")).FullName;
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", localAppData);
         DeleteUserFiles();
     }
 
