@@ -49,11 +49,13 @@ public class AutocorrectEngineTests : IsolatedTest
     [Fact]
     public void Excluded_processes_app_profiles_and_protected_tokens_get_no_match()
     {
-        var engine = Configured(s => s.AppProfiles = AppProfileStore.Parse("notepad: autocorrect=off\nwordpad: strict"));
+        var engine = Configured(s => s.AppProfiles = AppProfileStore.Parse("notepad: autocorrect=off\nwordpad: strict, fix=off"));
 
         Assert.Null(Fix(engine, "teh", "Code.exe"));
         Assert.Null(Fix(engine, "teh", "notepad"));
         Assert.True(engine.IsProcessExcluded("code"));
+        Assert.False(engine.IsFixEnabledForProcess("wordpad"));
+        Assert.True(engine.IsFixEnabledForProcess("notepad"));
         Assert.Equal(("curated", "the"), Fix(engine, "teh", "winword"));
         Assert.Null(Fix(engine, "@teh"));
 
