@@ -26,7 +26,7 @@ public class AutocorrectEngineTests : IsolatedTest
         Assert.Equal(("curated", "The"), Fix(engine, "Teh"));
         Assert.Equal(("learned", "MISSPELL"), Fix(engine, "MISPEL"));
         Assert.Equal(("imported", "receive"), Fix(engine, "recieve"));
-        Assert.Equal(("dictionary", "word"), Fix(engine, "wrod"));
+        Assert.Equal(("dictionary", "quick"), Fix(engine, "quikc"));
         Assert.Null(Fix(engine, "weather"));
     }
 
@@ -44,6 +44,27 @@ public class AutocorrectEngineTests : IsolatedTest
         Assert.True(AutocorrectEngine.IsWordChar('-'));
         Assert.Equal("the", Configured().TryMatch(buffer.Take())!.Replacement);
         Assert.Equal("", buffer.Current);
+    }
+
+    [Fact]
+    public void An_ordinary_sentence_with_contractions_is_typed_back_unchanged()
+    {
+        const string text = "I don't think we're ready, but they'll call after the meeting when you've checked your email. ";
+        var engine = Configured();
+        var typed = new System.Text.StringBuilder();
+        var word = new WordBuffer();
+        foreach (var c in text)
+        {
+            if (AutocorrectEngine.IsWordEndChar(c))
+            {
+                var current = word.Take();
+                typed.Append(engine.TryMatch(current)?.CasedReplacement ?? current).Append(c);
+            }
+            else
+                word.Append(c);
+        }
+
+        Assert.Equal(text, typed.ToString());
     }
 
     [Fact]

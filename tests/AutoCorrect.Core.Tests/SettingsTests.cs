@@ -58,7 +58,7 @@ public class SettingsTests : IsolatedTest
     {
         RewritePresetsStore.Upsert("Formal", "Make it formal");
         RewritePresetsStore.Upsert("Short", "Make it short");
-        RewritePresetsStore.Upsert("formal", " Be very formal ");
+        RewritePresetsStore.Upsert("formal ", " Be very formal ");
 
         var presets = RewritePresetsStore.Load();
         Assert.Equal(new[] { ("formal", "Be very formal"), ("Short", "Make it short") },

@@ -347,7 +347,7 @@ public static class RewritePresetsStore
     public static void Upsert(string label, string instruction)
     {
         var list = Load().ToList();
-        var idx = list.FindIndex(p => string.Equals(p.Label, label, StringComparison.OrdinalIgnoreCase));
+        var idx = list.FindIndex(p => string.Equals(p.Label, label.Trim(), StringComparison.OrdinalIgnoreCase));
         var entry = new SavedRewritePreset { Label = label.Trim(), Instruction = instruction.Trim() };
         if (idx >= 0)
             list[idx] = entry;
