@@ -49,7 +49,7 @@ public class AutocorrectEngineTests : IsolatedTest
     [Fact]
     public void An_ordinary_sentence_with_contractions_is_typed_back_unchanged()
     {
-        const string text = "I don't think we're ready, but they'll call after the meeting when you've checked your email. ";
+        const string text = "I don't think we're ready, but she recommends they'll call after the meeting when you've checked your emails. ";
         var engine = Configured();
         var typed = new System.Text.StringBuilder();
         var word = new WordBuffer();
