@@ -18,6 +18,9 @@ public class AhkImportTests : IsolatedTest
         Assert.True(Assert.Single(library.Entries, e => e.Trigger == "ign").Question);
         Assert.Contains(library.Nullifiers, n => n.Trigger == "design");
         Assert.DoesNotContain(library.Entries, e => e.Trigger.StartsWith('#') || e.Trigger.StartsWith(';'));
+
+        var phrase = AhkHotstringImporter.ParseFile(TempFile("phrase.ahk", "::btw::by the way ; spelled out\n"));
+        Assert.Equal("by the way", Assert.Single(phrase.Entries).Replacement);
     }
 
     [Fact]

@@ -21,6 +21,8 @@ public class CorrectionPipelineTests : IsolatedTest
                 (h.OldText, h.NewText, h.Category, h.CategoryLabel, h.Confidence)),
             h => Assert.Equal(("", ",", SuggestionCategory.Punctuation, "Fix punctuation"), (h.OldText, h.NewText, h.Category, h.CategoryLabel)),
             h => Assert.Equal(("", "."), (h.OldText, h.NewText)));
+
+        Assert.Equal("I think there is a problem.", (await _pipeline.CorrectAsync("i think there is a problem")).CorrectedText);
     }
 
     [Fact]
@@ -37,6 +39,9 @@ public class CorrectionPipelineTests : IsolatedTest
 
         Assert.True(LocalRulesLearner.RemoveLastPair(rules, "tusday", "Tuesday"));
         Assert.Equal("lunch tusday", (await _pipeline.CorrectAsync("lunch tusday", options)).CorrectedText);
+
+        Assert.Equal(1, LocalRulesLearner.AppendPairs(rules, LocalRulesLearner.ExtractPairs("I ate a apple", "I ate an apple")));
+        Assert.Equal("an apple pie", (await _pipeline.CorrectAsync("a apple pie", options)).CorrectedText);
     }
 
     [Fact]

@@ -43,16 +43,23 @@ public class UpdateTests : IsolatedTest
         Assert.StartsWith("Update check failed: ", (await Check(HttpStatusCode.OK, "not json")).Message);
     }
 
-    [Fact]
-    public async Task A_download_is_refused_when_its_hash_differs_or_it_holds_no_app()
+    private static byte[] Zip(string entryName)
     {
         var stream = new MemoryStream();
         using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, leaveOpen: true))
-            using (var entry = new StreamWriter(archive.CreateEntry("readme.txt").Open()))
-                entry.Write("no app in here");
-        var zip = stream.ToArray();
-        using var updates = new UpdateService(new HttpClient(new AnsweringHandler(_ =>
-            new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(zip) })));
+            using (var entry = new StreamWriter(archive.CreateEntry(entryName).Open()))
+                entry.Write("content");
+        return stream.ToArray();
+    }
+
+    private static UpdateService Serving(byte[] zip) => new(new HttpClient(new AnsweringHandler(_ =>
+        new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(zip) })));
+
+    [Fact]
+    public async Task A_download_is_refused_when_its_hash_differs_or_it_holds_no_app()
+    {
+        var zip = Zip("readme.txt");
+        using var updates = Serving(zip);
         var manifest = new UpdateManifest { Version = "9.0.0", Url = "http://localhost/u.zip", Sha256 = new string('0', 64) };
 
         Assert.Equal((false, "Update zip failed integrity check (sha256 mismatch)."), await updates.DownloadAndStageAsync(manifest, Temp));
@@ -60,6 +67,21 @@ public class UpdateTests : IsolatedTest
         Assert.Equal((false, "Update zip did not contain AutoCorrect.App.exe."), await updates.DownloadAndStageAsync(manifest, Temp));
         manifest.Sha256 = "";
         Assert.Equal((false, "Update feed is missing sha256."), await updates.DownloadAndStageAsync(manifest, Temp));
+    }
+
+    [Fact]
+    public async Task A_staged_update_writes_an_apply_script_that_keeps_a_non_ascii_install_folder()
+    {
+        var zip = Zip("AutoCorrect.App.exe");
+        using var updates = Serving(zip);
+        var manifest = new UpdateManifest { Version = "9.0.0", Url = "http://localhost/u.zip", Sha256 = Convert.ToHexString(SHA256.HashData(zip)) };
+        var installDir = Path.Combine(Temp, "Zoë");
+
+        await updates.DownloadAndStageAsync(manifest, installDir);
+
+        var script = File.ReadAllText(Path.Combine(DataPaths.LocalAppDataDir(), "updates", "pending", "apply-update.cmd"));
+        Assert.Contains("chcp 65001", script);
+        Assert.Contains($"\"{installDir}\" /E", script);
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public static partial class AhkHotstringImporter
     };
 
     /// <summary>Parse `:opts:trigger::replacement` lines (incl. quoted replacements).</summary>
-    [GeneratedRegex(@"^:(?<opts>[^:]*):(?<trig>.+?)::(?:f\(\s*""(?<frep>(?:\\.|[^""\\])*)""\s*\)|(?<rep>[^\s;]*))?", RegexOptions.CultureInvariant)]
+    [GeneratedRegex(@"^:(?<opts>[^:]*):(?<trig>.+?)::(?:f\(\s*""(?<frep>(?:\\.|[^""\\])*)""\s*\)|(?<rep>.*?)(?:\s+;.*)?$)?", RegexOptions.CultureInvariant)]
     private static partial Regex HotstringLine();
 
     public static ImportedLibraryFile ParseFile(string ahkPath)
@@ -153,7 +153,7 @@ public static partial class AhkHotstringImporter
         File.WriteAllText(jsonPath, JsonSerializer.Serialize(file, JsonOptions));
     }
 
-    // AHK escape char is backtick (`). Map `X → X.
+    // AHK escape char is backtick (`). Map `n, `r, `t to newline, return, tab, and `X → X.
     private static string UnescapeAhk(string s)
     {
         if (!s.Contains('`')) return s;
@@ -164,7 +164,7 @@ public static partial class AhkHotstringImporter
             if (ch == '`' && i + 1 < s.Length)
             {
                 char next = s[++i];
-                sb.Append(next);
+                sb.Append(next switch { 'n' => '\n', 'r' => '\r', 't' => '\t', _ => next });
             }
             else sb.Append(ch);
         }

@@ -42,6 +42,7 @@ public sealed class LearnContributionStore
             catch
             {
                 _counts.Clear();
+                try { File.Copy(_path, _path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             }
         }
     }

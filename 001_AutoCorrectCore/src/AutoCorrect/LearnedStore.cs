@@ -67,6 +67,7 @@ public sealed class LearnedStore
             catch
             {
                 _map.Clear();
+                try { File.Copy(path, path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             }
         }
     }

@@ -59,6 +59,7 @@ public sealed class RemovedCorrectionsStore
             catch
             {
                 _map.Clear();
+                try { File.Copy(path, path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             }
         }
     }

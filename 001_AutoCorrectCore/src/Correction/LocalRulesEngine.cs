@@ -64,7 +64,7 @@ public sealed class LocalRulesEngine {
         return result;
     }
 
-    // Case-insensitive replace that uppercases the replacement's first character when the match starts uppercase.
+    // Case-insensitive whole-word replace that uppercases the replacement's first character when the match starts uppercase.
     // Subsequent characters keep the replacement string's own casing.
     public static string ReplaceInsensitivePreserveCase(string text, string find, string repl) {
         if (find.Length == 0 || text.Length == 0) {
@@ -79,6 +79,15 @@ public sealed class LocalRulesEngine {
             if (index < 0) {
                 builder.Append(remainder);
                 break;
+            }
+
+            char before = index > 0 ? remainder[index - 1] : builder.Length > 0 ? builder[^1] : ' ';
+            int after = index + find.Length;
+            if ((char.IsLetterOrDigit(find[0]) && char.IsLetterOrDigit(before)) ||
+                (char.IsLetterOrDigit(find[^1]) && after < remainder.Length && char.IsLetterOrDigit(remainder[after]))) {
+                builder.Append(remainder.AsSpan(0, index + 1));
+                remainder = remainder[(index + 1)..];
+                continue;
             }
 
             builder.Append(remainder.AsSpan(0, index));

@@ -54,7 +54,7 @@ public static class LocalRulesLearner {
         string find = string.Join(' ', oldSpan);
         string replace = string.Join(' ', newSpan);
 
-        if (find.Length > MaxPhraseChars || find.Length == 0 || replace.Length > MaxPhraseChars) {
+        if (find.Length > MaxPhraseChars || find.Length == 0 || replace.Length == 0 || replace.Length > MaxPhraseChars) {
             return pairs;
         }
 

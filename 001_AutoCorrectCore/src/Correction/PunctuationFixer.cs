@@ -31,7 +31,7 @@ public static partial class PunctuationFixer
         {
             t = CloseQuoteBeforeClause().Replace(t, "$1.\"$2");
             if (!LikeQuoted().IsMatch(t))
-                t = CloseQuoteAtEnd().Replace(t, "$1.\"");
+                t = CloseQuoteAtEnd().Replace(t, m => m.Groups[1].Value + (m.Groups[2].Length > 0 ? m.Groups[2].Value : ".") + "\"");
         }
 
         t = SentenceBeforeThere().Replace(t, "$1. $2");
@@ -87,7 +87,8 @@ public static partial class PunctuationFixer
     [GeneratedRegex(@"(like,\s*""[^""]+?)([.!?]?)\s*$", RegexOptions.IgnoreCase)]
     private static partial Regex CloseQuoteAtEnd();
 
-    [GeneratedRegex(@"([a-z0-9'])\s+(there\s+(?:was|were|is|are)\b)", RegexOptions.IgnoreCase)]
+    // No break after a word that leads into a "there is" clause ("I think there is", "because there was").
+    [GeneratedRegex(@"([a-z0-9'])(?<!\b(?:think|thought|believe|know|knew|feel|felt|guess|hope|say|said|sure|that|if|because|when|where|while|whether|since|though|although|unless|until|as|so|and|but|or|why|how|what|out|over|up|down|in)\b)\s+(there\s+(?:was|were|is|are)\b)", RegexOptions.IgnoreCase)]
     private static partial Regex SentenceBeforeThere();
 
     [GeneratedRegex(@"\b(no|yes|well|okay|ok)\s+that's\b", RegexOptions.IgnoreCase)]

@@ -329,6 +329,7 @@ public static class RewritePresetsStore
         }
         catch
         {
+            try { File.Copy(path, path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             return Array.Empty<SavedRewritePreset>();
         }
     }

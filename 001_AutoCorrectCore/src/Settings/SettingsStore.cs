@@ -51,6 +51,7 @@ public sealed class SettingsStore
             catch
             {
                 _current = new AppSettings();
+                try { File.Copy(_path, _path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             }
             return Clone(_current);
         }

@@ -36,6 +36,7 @@ public sealed class UsageStatsStore
             catch
             {
                 _file = new UsageStatsFile { WeekStartedUtc = DateTimeOffset.UtcNow };
+                try { File.Copy(path, path + ".corrupt", overwrite: true); } catch { } // keep the unreadable file: the next save overwrites it
             }
         }
     }

@@ -125,7 +125,7 @@ public sealed class UpdateService : IDisposable
                 Manifest = manifest,
             };
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
             throw;
         }
@@ -187,7 +187,7 @@ public sealed class UpdateService : IDisposable
                 lastDownloadError = null;
                 break;
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
                 throw;
             }
@@ -278,7 +278,7 @@ public sealed class UpdateService : IDisposable
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
             };
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch (Exception ex)
         {
@@ -417,6 +417,7 @@ public sealed class UpdateService : IDisposable
 
         var sb = new StringBuilder();
         sb.AppendLine("@echo off");
+        sb.AppendLine("chcp 65001 >nul");
         sb.AppendLine("setlocal EnableExtensions");
         sb.AppendLine("rem AutoCorrect in-app update apply script (preserves user Data files)");
         sb.AppendLine("set /a TRIES=0");
@@ -454,7 +455,7 @@ public sealed class UpdateService : IDisposable
         sb.AppendLine($"rmdir /s /q {Q(pendingRoot)} 2>nul");
         sb.AppendLine("exit /b 0");
 
-        File.WriteAllText(scriptPath, sb.ToString(), Encoding.ASCII);
+        File.WriteAllText(scriptPath, sb.ToString(), new UTF8Encoding(false));
     }
 
     /// <summary>Accepts 1.0.10 or 1.0.0.10 / 1.0.10.0 style strings.</summary>
