@@ -372,6 +372,7 @@ public sealed class WinHDictationSession : IDictationSession, IDisposable
     public void Dispose()
     {
         Stop();
+        _watchTimer.Dispose();
     }
 
     [DllImport("user32.dll")]
