@@ -86,7 +86,7 @@ public static class PersonalApiKeyStore
             Directory.CreateDirectory(dir);
 
         var keyTrimmed = (apiKey ?? "").Trim();
-        var modelTrimmed = string.IsNullOrWhiteSpace(model) ? null : model!.Trim();
+        var modelTrimmed = string.IsNullOrWhiteSpace(model) ? null : model.Trim();
 
         if (!File.Exists(path))
         {

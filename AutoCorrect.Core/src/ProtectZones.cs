@@ -53,15 +53,15 @@ public static partial class ProtectZones
         return IsProtectedToken(fullText[start..end]);
     }
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^[^\s@]+@[^\s@]+\.[^\s@]+$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial System.Text.RegularExpressions.Regex EmailRegex();
+    [GeneratedRegex(@"^[^\s@]+@[^\s@]+\.[^\s@]+$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    private static partial Regex EmailRegex();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^(https?://|www\.)\S+$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial System.Text.RegularExpressions.Regex UrlRegex();
+    [GeneratedRegex(@"^(https?://|www\.)\S+$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    private static partial Regex UrlRegex();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"^[A-Za-z_][A-Za-z0-9_]*([.][A-Za-z_][A-Za-z0-9_]*)+$|^[a-f0-9]{8,}$|[{}<>;=]", RegexOptions.CultureInvariant)]
-    private static partial System.Text.RegularExpressions.Regex CodeTokenRegex();
+    [GeneratedRegex(@"^[A-Za-z_][A-Za-z0-9_]*([.][A-Za-z_][A-Za-z0-9_]*)+$|^[a-f0-9]{8,}$|[{}<>;=]", RegexOptions.CultureInvariant)]
+    private static partial Regex CodeTokenRegex();
 
-    [System.Text.RegularExpressions.GeneratedRegex(@"https?://\S+|www\.\S+|[^\s@]+@[^\s@]+\.[^\s@]+|@[A-Za-z0-9_]{2,}|#[A-Za-z0-9_]{2,}|(?:[A-Za-z]:)?[\\/][^\s]+", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
-    private static partial System.Text.RegularExpressions.Regex ProtectedSpanRegex();
+    [GeneratedRegex(@"https?://\S+|www\.\S+|[^\s@]+@[^\s@]+\.[^\s@]+|@[A-Za-z0-9_]{2,}|#[A-Za-z0-9_]{2,}|(?:[A-Za-z]:)?[\\/][^\s]+", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    private static partial Regex ProtectedSpanRegex();
 }

@@ -65,8 +65,8 @@ public static partial class AhkHotstringImporter
 
             bool star = opts.Contains('*');
             bool question = opts.Contains('?');
-            bool c = opts.Contains('C');
-            var key = (c ? "C:" : "i:") + trigger;
+            bool caseSensitive = opts.Contains('C');
+            var key = (caseSensitive ? "C:" : "i:") + trigger;
 
             if (replacement.Length == 0)
             {
@@ -76,7 +76,7 @@ public static partial class AhkHotstringImporter
                     Trigger = trigger,
                     Options = opts,
                     Question = question,
-                    CaseSensitive = c
+                    CaseSensitive = caseSensitive
                 });
                 continue;
             }
@@ -91,7 +91,7 @@ public static partial class AhkHotstringImporter
                 Options = opts,
                 Star = star,
                 Question = question,
-                CaseSensitive = c
+                CaseSensitive = caseSensitive
             });
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AutoCorrect.Core.Autocorrect;
 using AutoCorrect.Core.Settings;
 
 namespace AutoCorrect.Core.Autocorrect;
@@ -39,7 +38,7 @@ public sealed class AutocorrectEngine
         char.IsLetterOrDigit(c) || c is '\'' or '-' or '_';
 
     /// <summary>Apply live settings (global toggles + strict/balanced + library/dictionary flags).</summary>
-    public void Configure(AutoCorrect.Core.Settings.AutocorrectSettings settings)
+    public void Configure(AutocorrectSettings settings)
     {
         lock (_gate)
         {
@@ -59,7 +58,7 @@ public sealed class AutocorrectEngine
         }
     }
 
-    public void ApplyLanguagePack(string languageCode, AutoCorrect.Core.Settings.AutocorrectSettings settings, string curatedPackPath, string wordlistPackPath)
+    public void ApplyLanguagePack(string languageCode, AutocorrectSettings settings, string curatedPackPath, string wordlistPackPath)
     {
         lock (_gate)
         {
@@ -384,7 +383,7 @@ public sealed class AutocorrectEngine
             if (clearLearned)
             {
                 foreach (var row in _learned.Snapshot().ToList())
-                    _learned.Remove(row.Item1);
+                    _learned.Remove(row.Trigger);
             }
             if (clearRemoved)
                 _removed.Clear();

@@ -160,7 +160,7 @@ public static class WordListImporter
 
             var sep = csv ? ',' : '\t';
             var idx = line.IndexOf(sep);
-            if (idx <= 0 & csv)
+            if (idx <= 0 && csv)
             {
                 idx = line.IndexOf('\t');
             }

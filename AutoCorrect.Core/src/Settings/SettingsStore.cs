@@ -74,7 +74,7 @@ public sealed class SettingsStore
         if (!string.IsNullOrEmpty(dir))
             Directory.CreateDirectory(dir);
         var json = JsonSerializer.Serialize(settings, JsonOptions);
-        File.WriteAllText(_path!, json);
+        File.WriteAllText(_path, json);
     }
 
     /// <summary>
@@ -155,7 +155,7 @@ public sealed class SettingsStore
         if (string.IsNullOrWhiteSpace(s.Autocorrect.WordlistFile))
             s.Autocorrect.WordlistFile = "unigram_freq_list_filtered_89k.csv";
         s.Autocorrect.ExcludedProcesses ??= "AutoCorrect.App,WindowsTerminal,wt,cmd,powershell,pwsh,Code,devenv";
-        s.Autocorrect.AppProfiles ??= new System.Collections.Generic.List<AppProfile>();
+        s.Autocorrect.AppProfiles ??= new List<AppProfile>();
         s.AutoLearn ??= new AutoLearnSettings();
         s.AutoLearn.LearnMode = NormalizeList(s.AutoLearn.LearnMode, "confirm", "manual", "confirm", "silent");
         s.AutoLearn.MinOccurrences = Math.Clamp(s.AutoLearn.MinOccurrences, 1, 20);

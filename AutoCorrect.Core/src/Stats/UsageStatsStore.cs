@@ -123,7 +123,7 @@ public sealed class UsageStatsStore
         if (w.Total <= 0)
             return "No corrections recorded this week yet.";
 
-        var parts = new System.Collections.Generic.List<string>();
+        var parts = new List<string>();
         if (w.Autocorrect > 0)
             parts.Add($"{w.Autocorrect} autocorrect");
         if (w.FixAccepted > 0)

@@ -43,7 +43,7 @@ public static class UpdateMigration
 
         if (!string.IsNullOrWhiteSpace(pendingNotes))
         {
-            PersistLastWhatsNew(current, pendingNotes!, previous);
+            PersistLastWhatsNew(current, pendingNotes, previous);
         }
         else if (justUpdated)
         {

@@ -52,7 +52,7 @@ public sealed class UpdateService : IDisposable
     public static string GetCurrentVersionDisplay()
     {
         var v = GetCurrentVersion();
-        return v.Revision is <= 0 or 0
+        return v.Revision <= 0
             ? $"{v.Major}.{v.Minor}.{v.Build}"
             : v.ToString();
     }
@@ -115,7 +115,7 @@ public sealed class UpdateService : IDisposable
                     Manifest = manifest,
                 };
 
-            var notes = string.IsNullOrWhiteSpace(manifest.Notes) ? "" : " — " + manifest.Notes!.Trim();
+            var notes = string.IsNullOrWhiteSpace(manifest.Notes) ? "" : " — " + manifest.Notes.Trim();
             return new UpdateCheckResult
             {
                 Status = UpdateCheckStatus.UpdateAvailable,
@@ -259,7 +259,7 @@ public sealed class UpdateService : IDisposable
             Report(progress, UpdateProgressPhase.Applying, "Preparing install…", 0, null);
             WriteApplyScript(scriptPath, payloadDir, installDir, targetPath, pendingRoot);
             Directory.CreateDirectory(updatesRoot);
-            var notesSource = string.IsNullOrWhiteSpace(manifest.Notes) ? "You're on the latest build." : manifest.Notes!.Trim();
+            var notesSource = string.IsNullOrWhiteSpace(manifest.Notes) ? "You're on the latest build." : manifest.Notes.Trim();
             File.WriteAllText(Path.Combine(updatesRoot, "pending-notes.txt"),
                 $"What's new in {manifest.Version}\r\n{notesSource}");
         }
@@ -285,7 +285,7 @@ public sealed class UpdateService : IDisposable
             return (false, "Couldn't start apply script: " + ex.Message);
         }
 
-        var notes = string.IsNullOrWhiteSpace(manifest.Notes) ? "" : " — " + manifest.Notes!.Trim();
+        var notes = string.IsNullOrWhiteSpace(manifest.Notes) ? "" : " — " + manifest.Notes.Trim();
         return (true,
             $"Installing {manifest.Version}{notes}. Restarting to finish — you do not need Setup.exe.");
     }
@@ -410,7 +410,7 @@ public sealed class UpdateService : IDisposable
         string scriptPath,
         string sourceDir,
         string installDir,
-        string targetExe,
+        string targetPath,
         string pendingRoot)
     {
         static string Q(string p) => "\"" + p.Replace("\"", "") + "\"";
@@ -446,10 +446,10 @@ public sealed class UpdateService : IDisposable
         sb.AppendLine(")");
         sb.AppendLine("exit /b %RC%");
         sb.AppendLine(":launch");
-        sb.AppendLine($"if not exist {Q(targetExe)} exit /b 42");
+        sb.AppendLine($"if not exist {Q(targetPath)} exit /b 42");
         sb.AppendLine("if exist \"%ProgramFiles%\\dotnet\\dotnet.exe\" set \"DOTNET_ROOT=%ProgramFiles%\\dotnet\"");
         sb.AppendLine("set \"DOTNET_MULTILEVEL_LOOKUP=1\"");
-        sb.AppendLine($"start \"\" {Q(targetExe)}");
+        sb.AppendLine($"start \"\" {Q(targetPath)}");
         sb.AppendLine("cd /d \"%TEMP%\"");
         sb.AppendLine("timeout /t 8 /nobreak >nul");
         sb.AppendLine($"rmdir /s /q {Q(pendingRoot)} 2>nul");
