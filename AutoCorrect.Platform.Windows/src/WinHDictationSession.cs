@@ -226,7 +226,7 @@ public sealed class WinHDictationSession : IDictationSession, IDisposable
             {
                 _uiSeenTicks++;
                 _uiGoneTicks = 0;
-                if (_uiSeenOpen == false && _uiSeenTicks >= 2)
+                if (!_uiSeenOpen && _uiSeenTicks >= 2)
                 {
                     _uiSeenOpen = true;
                     _uiConfirmedMs = Environment.TickCount64;
@@ -260,7 +260,7 @@ public sealed class WinHDictationSession : IDictationSession, IDisposable
             var gti = new GUITHREADINFO { cbSize = (uint)Marshal.SizeOf<GUITHREADINFO>() };
             if (!GetGUIThreadInfo(tid, ref gti))
                 return 0;
-            return gti.hwndFocus != 0 ? gti.hwndFocus : 0;
+            return gti.hwndFocus;
         }
         catch
         {
@@ -313,8 +313,7 @@ public sealed class WinHDictationSession : IDictationSession, IDisposable
 
     private void FallbackMouse_NoLock()
     {
-        POINT cp;
-        if (GetCursorPos(out cp))
+        if (GetCursorPos(out var cp))
         {
             _caretX = cp.X;
             _caretY = cp.Y;
@@ -358,7 +357,7 @@ public sealed class WinHDictationSession : IDictationSession, IDisposable
 
     private static IEnumerable<nint> EnumerateProcessWindows(int pid)
     {
-        var result = new System.Collections.Generic.List<nint>();
+        var result = new List<nint>();
         EnumWindows((hwnd, _) =>
         {
             GetWindowThreadProcessId(hwnd, out var wpid);
